@@ -1,0 +1,324 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data.Entity;
+using System.ComponentModel.DataAnnotations;
+using System.Data.Linq.Mapping;
+using System.Data.Entity.ModelConfiguration;
+using System.ComponentModel;
+
+namespace DataAccessLayer
+{
+    public class EfDal<AnyType> : DbContext, IDal<AnyType> where AnyType : class
+    {
+        public EfDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        public void Add(AnyType anyType)
+        {
+            Set<AnyType>().Add(anyType);
+        }
+
+        public void Save()
+        {
+            SaveChanges();
+        }
+
+        public IQueryable<AnyType> Search()
+        {
+            return Set<AnyType>();
+        }
+
+        public IEnumerable<AnyType> Search(Func<AnyType, bool> predicate)
+        {
+            return Set<AnyType>().Where(predicate);
+        }
+        public void Remove(IEnumerable<AnyType> anyTypes)
+        {
+            Set<AnyType>().RemoveRange(anyTypes);
+        }
+    }
+
+    [Table(Name = "tblProfileInfo")]
+    public class ProfileTable
+    {
+        [Key]
+        public System.Int32 Id { get; set; }
+
+        public System.String Name { get; set; }
+
+        public System.String ProfileData { get; set; }
+
+        public System.String DistributionServer { get; set; }
+
+        public System.String ScheduleInfo { get; set; }
+
+        public System.Nullable<System.Int64> Checksum { get; set; }
+
+        public System.Nullable<System.Byte> ClassifyNow { get; set; }
+
+        public System.Nullable<System.DateTime> LastScanStartTime { get; set; }
+
+        public System.Nullable<System.DateTime> LastScanEndTime { get; set; }
+
+        public System.Nullable<System.Byte> LastScanStatus { get; set; }
+
+        public System.Nullable<System.DateTime> AgentLastActiveTime { get; set; }
+
+        public System.String LastScanError { get; set; }
+
+        public System.Nullable<System.Byte> StopScan { get; set; }
+
+        public System.Nullable<System.Int32> ReservedInt1 { get; set; }
+
+        public System.Nullable<System.Int32> ReservedInt2 { get; set; }
+
+        public System.String ReservedStr1 { get; set; }
+
+        public System.String ReservedStr2 { get; set; }
+
+        public System.Nullable<System.DateTime> ReservedDate1 { get; set; }
+    }
+
+    [Table(Name = "tblTemplateInfo")]
+    public class TemplateTable
+    {
+        [Key]
+        public System.Int32 Id { get; set; }
+
+        public System.String Name { get; set; }
+
+        public System.String Description { get; set; }
+
+        public System.String Type { get; set; }
+
+        public System.String AssociatedTags { get; set; }
+
+        public System.Nullable<System.Int32> ReservedInt1 { get; set; }
+
+        public System.String ReservedStr1 { get; set; }
+
+        public System.String ReservedStr2 { get; set; }
+    }
+
+    [Table(Name = "tblTagInfo")]
+    public class TagTable
+    {
+        [Key]
+        public System.Int32 Id { get; set; }
+
+        public System.String Name { get; set; }
+
+        public System.String Description { get; set; }
+
+        public System.String Type { get; set; }
+
+        public System.String Patterns { get; set; }
+
+        public System.Nullable<System.Int32> ReservedInt1 { get; set; }
+
+        public System.String ReservedStr1 { get; set; }
+
+        public System.String ReservedStr2 { get; set; }
+    }
+
+    [Table(Name = "tblPatternInfo")]
+    public class PatternTable
+    {
+        [Key]
+        public System.Int32 Id { get; set; }
+
+        public System.String Name { get; set; }
+
+        public System.String Description { get; set; }
+
+        public System.String Type { get; set; }
+
+        public System.String SearchType { get; set; }
+
+        public System.String SearchContent { get; set; }
+
+        public System.Nullable<System.Int32> RiskLevel { get; set; }
+
+        public System.Nullable<System.Int32> ReservedInt1 { get; set; }
+
+        public System.String ReservedStr1 { get; set; }
+
+        public System.String ReservedStr2 { get; set; }
+    }
+
+    [Table(Name = "tblErrorInfo")]
+    public class ErrorTable
+    {
+        [Key]
+        public System.Int32 Id { get; set; }
+
+        public System.String ClassifierType { get; set; }
+
+        public System.String AgentServer { get; set; }
+
+        public System.String FilePath { get; set; }
+
+        public System.String ErrorMessage { get; set; }
+
+        public System.Nullable<System.DateTime> ErrorTime { get; set; }
+
+        public System.String Criticality { get; set; }
+
+        public System.String FileServer { get; set; }
+
+        public System.Nullable<System.Int32> ProfileId { get; set; }
+
+        public System.Nullable<System.Int32> ReservedInt1 { get; set; }
+
+        public System.Nullable<System.Int32> ReservedInt2 { get; set; }
+
+        public System.String ReservedStr1 { get; set; }
+
+        public System.String ReservedStr2 { get; set; }
+
+    }
+
+    [Table(Name = "tblFsrmStatus")]
+    public class FsrmStatusTable
+    {
+        [Key]
+        public System.Int32 Id { get; set; }
+
+        public System.Nullable<System.Byte> Status { get; set; }
+    }
+
+    [Table(Name = "tblLicStatus")]
+    public class LicenseStatusTable
+    {
+        [Key]
+        public System.Int32 Id { get; set; }
+
+        public System.String LicensingInfo { get; set; }
+
+        public System.Nullable<System.Int32> ReservedInt1 { get; set; }
+
+        public System.String ReservedStr1 { get; set; }
+    }
+
+    [Table(Name = "tblVersionInfo")]
+    public class VersionInfoTable
+    {
+        [Key]
+        public System.Int32 Id { get; set; }
+
+        public System.String VersionInfo { get; set; }
+
+        public System.Nullable<System.Int32> ReservedInt1 { get; set; }
+
+        public System.String ReservedStr1 { get; set; }
+    }
+
+    [Table(Name = "FileAccessRef")]
+    public class FileAccessRefTable
+    {
+        [Key]
+        public System.String ClassificationId { get; set; }
+
+        public System.Nullable<System.DateTime> LastAccessedTime { get; set; }
+
+        public System.String Reserved1 { get; set; }
+
+        public System.String Reserved2 { get; set; }
+    }
+
+    public class FileAccessRefTableDal : EfDal<FileAccessRefTable>
+    {
+        public FileAccessRefTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<FileAccessRefTable>().ToTable("FileAccessRef");
+        }
+    }
+
+    [Table(Name = "RiskAnalysis")]
+    public class RiskAnalysisTable
+    {
+        System.Nullable<System.DateTime> _When { get; set; }
+        System.String FilePath { get; set; }
+        System.String ClassificationType { get; set; }
+        System.String PropertyValue { get; set; }
+        System.String DataOwner { get; set; }
+        System.Nullable<System.DateTime> InsertionTime { get; set; }
+        System.String FileServer { get; set; }
+        System.String Confidence { get; set; }
+        System.String ReservedStr1 { get; set; }
+        System.String ReservedStr2 { get; set; }
+        public System.Int32 ReservedInt1 { get; set; }
+        public System.Int32 ReservedInt2 { get; set; }
+        System.Nullable<System.DateTime> ReservedDateTime { get; set; }
+        [Key]
+        System.String Reserved1 { get; set; }
+        System.Int32 Reserved2 { get; set; }
+
+    }
+
+    public class RiskAnalysisTableDal : EfDal<RiskAnalysisTable>
+    {
+        public RiskAnalysisTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<RiskAnalysisTable>().ToTable("RiskAnalysis");
+        }
+    }
+
+    [Table(Name = "ServerDetails")]
+    public class ServerDetailsTable
+    {
+        [Key]
+        public System.String FileServer { get; set; }
+    }
+    public class ServerDetailsTableDal : EfDal<ServerDetailsTable>
+    {
+        public ServerDetailsTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<ServerDetailsTable>().ToTable("ServerDetails");
+        }
+    }
+
+    [Table(Name = "ProfileRef")]
+    public class ProfileRefTable
+    {
+        [Key]
+        public System.String ClassificationId { get; set; }
+
+        public System.Nullable<System.Int32> ProfileId { get; set; }
+
+        public System.String Reserved1 { get; set; }
+
+        public System.String Reserved2 { get; set; }
+    }
+
+    public class ProfileRefTableDal : EfDal<ProfileRefTable>
+    {
+        public ProfileRefTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<ProfileRefTable>().ToTable("ProfileRef");
+        }
+    }
+}

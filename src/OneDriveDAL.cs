@@ -1,0 +1,371 @@
+namespace DataAccessLayer
+{
+	using System;
+	using System.Linq;
+	using System.Data.Linq;
+	using System.Data.Linq.Mapping;
+	using System.ComponentModel.DataAnnotations;
+	using System.Collections.Generic;
+
+	/// <summary>
+	/// Exchange Sensitive Data  - ExchSensitiveDataTable initializated
+	/// </summary> 
+	[Table(Name = "tblExchangeSensitiveData")]
+	public class ExchSensitiveDataTable
+	{
+        [Key]
+	    public int Id { get; set; }
+        private DateTime? _When { get; set; }
+        private string MailPath { get; set; }
+        private string ClassificationType { get; set; }
+        private string PropertyValue { get; set; }
+        private string DataOwner { get; set; }
+        private DateTime? InsertionTime { get; set; }
+        private string ExchangeServer { get; set; }
+        private string Confidence { get; set; }
+        private string Subject { get; set; }
+        private string MailboxName { get; set; }
+        public int? ProfileId { get; set; }
+        private string ItemGUID { get; set; }
+        private DateTime? LastAccessTime { get; set; }
+        private string ReservedStr1 { get; set; }
+        private string ReservedStr2 { get; set; }
+
+        public int ReservedInt1 { get; set; }
+        public int ReservedInt2 { get; set; }
+        private DateTime? ReservedDateTime { get; set; }
+	}
+    
+    /// <summary>
+    /// Exchange Error Info- ExchangeErrorTable initializated
+    /// </summary>   
+    [Table(Name = "tblExchErrorInfo")]
+    public class ExchangeErrorTable
+    {
+        [Key]
+        public int Id { get; set; }
+        public string ClassifierType { get; set; }
+        public string AgentServer { get; set; }
+        public string MailPath { get; set; }
+        public string ErrorMessage { get; set; }
+        public DateTime? ErrorTime { get; set; }
+        public string Criticality { get; set; }
+        public string ExchangeServer { get; set; }
+        public int? ProfileId { get; set; }
+        public string ItemGUID { get; set; }
+        public string Subject { get; set; }
+        public string MailboxName { get; set; }
+        public int? ReservedInt1 { get; set; }
+        public int? ReservedInt2 { get; set; }
+        public string ReservedStr1 { get; set; }
+        public string ReservedStr2 { get; set; }
+        private DateTime? ReservedDateTime { get; set; }
+    }
+
+    /// <summary>
+    /// Exchange Server Details - ExchangeServerDetailsTable initializated
+    /// </summary>
+    [Table(Name = "ExchangeServerDetails")]
+    public class ExchangeServerDetailsTable
+    {
+        [Key]
+        public string ExchangeServer { get; set; }
+    }
+
+	/// <summary>
+	/// SharePoint Sensitive Data  - SPSensitiveDataTable initializated
+	/// </summary> 
+	[Table(Name = "tblSharePointSensitiveData")]
+	public class SPSensitiveDataTable
+	{
+        [Key]
+        public int Id { get; set; }
+        private DateTime? _When { get; set; }
+        private string CentralAdminURL { get; set; }
+        private string ClassificationType { get; set; }
+        private string PropertyValue { get; set; }
+        private string DataOwner { get; set; }
+        private DateTime? InsertionTime { get; set; }
+        private string Confidence { get; set; }
+        public int? ProfileId { get; set; }
+        private DateTime? LastAccessTime { get; set; }
+        private string AbsolutePath { get; set; }
+        private string ListItemName { get; set; }
+        public int? ListItemId { get; set; }
+        private string SiteCollectionURL { get; set; }
+        private string WebURL { get; set; }
+        private string ListName { get; set; }
+        private string ObjectType { get; set; }
+        private string ObjectName { get; set; }
+        private string ReservedStr1 { get; set; }
+        private string ReservedStr2 { get; set; }
+
+        public int ReservedInt1 { get; set; }
+        public int ReservedInt2 { get; set; }
+        private DateTime? ReservedDateTime { get; set; }
+	}
+    /// <summary>
+    /// SharePoint Error Info- SharePointErrorTable initializated
+    /// </summary>   
+    [Table(Name = "tblSPErrorInfo")]
+    public class SharePointErrorTable
+    {
+        [Key]
+        public int Id { get; set; }
+        public int? ProfileId { get; set; }
+        public string CentralAdminURL { get; set; }
+        public string ClassifierType { get; set; }
+        public string AgentServer { get; set; }
+        public string AbsolutePath { get; set; }
+        public string ListItemName { get; set; }
+        public int? ListItemId { get; set; }
+        public string SiteCollectionURL { get; set; }
+        public string WebURL { get; set; }
+        public string ListName { get; set; }
+        public string ObjectType { get; set; }
+        public string ObjectName { get; set; }
+        public string ErrorMessage { get; set; }
+        public DateTime? ErrorTime { get; set; }
+        public string Criticality { get; set; }
+        public int? ReservedInt1 { get; set; }
+        public int? ReservedInt2 { get; set; }
+        public string ReservedStr1 { get; set; }
+        public string ReservedStr2 { get; set; }
+        private DateTime? ReservedDateTime { get; set; }
+    }
+
+    /// <summary>
+    /// SharePoint Server Details - SharePointServerDetailsTable initializated
+    /// </summary>
+    [Table(Name = "SharePointServerDetails")]
+    public class SharePointServerDetailsTable
+    {
+        [Key]
+        public string SharePointServer { get; set; }
+    }
+
+    /// <summary>
+    /// Exchange Alert Info- ExAlertInfoTable initializated
+    /// </summary> 
+    [Table(Name = "tblExchangeAlertInfoTable")]
+    public class ExAlertInfoTable
+    {
+        [Key]
+        public int Id { get; set; }
+        private DateTime? _When { get; set; }
+        private string EmailBody { get; set; }
+        private string Subject { get; set; }
+        public int? Status { get; set; }
+        private string Message { get; set; }
+        private string _From { get; set; }
+        private string _To { get; set; }
+        private string AlertType { get; set; }
+        private string _Action { get; set; }
+    }
+
+    /// <summary>
+    /// OneDrive Sensitive Data  - OneDriveSensitiveDataTable initializated
+    /// </summary> 
+    [Table(Name = "tblOneDriveSensitiveData")]
+    public class ODSensitiveDataTable
+    {
+        [Key]
+        public int Id { get; set; }
+        private DateTime? _When { get; set; }
+        private string CentralAdminURL { get; set; }
+        private string ClassificationType { get; set; }
+        private string PropertyValue { get; set; }
+        private string DataOwner { get; set; }
+        private DateTime? InsertionTime { get; set; }
+        private string Confidence { get; set; }
+        public int? ProfileId { get; set; }
+        private DateTime? LastAccessTime { get; set; }
+        private string AbsolutePath { get; set; }
+        private string ListItemName { get; set; }
+        public int? ListItemId { get; set; }
+        private string SiteCollectionURL { get; set; }
+        private string WebURL { get; set; }
+        private string ListName { get; set; }
+        private string ObjectType { get; set; }
+        private string ObjectName { get; set; }
+        public int? MonetaryValue { get; set; }
+        private string TemplateNames { get; set; }
+        private string ReservedStr1 { get; set; }
+        private string ReservedStr2 { get; set; }
+        private string ReservedStr3 { get; set; }
+        public int ReservedInt1 { get; set; }
+        public int ReservedInt2 { get; set; }
+        public int ReservedInt3 { get; set; }
+        private DateTime? ReservedDateTime { get; set; }
+    }
+
+    /// <summary>
+    /// OneDrive Error Info- OneDriveErrorTable initializated
+    /// </summary> 
+    [Table(Name = "tblODErrorInfo")]
+    public class OneDriveErrorTable
+    {
+        [Key]
+        public int Id { get; set; }
+        public int? ProfileId { get; set; }
+        public string CentralAdminURL { get; set; }
+        public string ClassifierType { get; set; }
+        public string AgentServer { get; set; }
+        public string AbsolutePath { get; set; }
+        public string ListItemName { get; set; }
+        public int? ListItemId { get; set; }
+        public string SiteCollectionURL { get; set; }
+        public string WebURL { get; set; }
+        public string ListName { get; set; }
+        public string ObjectType { get; set; }
+        public string ObjectName { get; set; }
+        public string ErrorMessage { get; set; }
+        public DateTime? ErrorTime { get; set; }
+        public string Criticality { get; set; }
+        public int? ReservedInt1 { get; set; }
+        public int? ReservedInt2 { get; set; }
+        public string ReservedStr1 { get; set; }
+        public string ReservedStr2 { get; set; }
+        private DateTime? ReservedDateTime { get; set; }
+    }
+
+    /// <summary>
+    /// OneDrive Server Details - OneDriveServerDetailsTable initializated
+    /// </summary> 
+    [Table(Name = "OneDriveServerDetails")]
+    public class OneDriveServerDetailsTable
+    {
+        [Key]
+        public string OneDriveServer { get; set; }
+    }
+
+    /// <summary>
+    /// Dropbox Sensitive Data  - DropboxSensitiveDataTable initializated
+    /// </summary> 
+    [Table(Name = "tblDropBoxSensitiveData")]
+    public class DropboxSensitiveDataTable
+    {
+        [Key]
+        public int Id { get; set; }
+        private DateTime? _When { get; set; }
+        private string ServerName { get; set; }
+        private string ClassificationType { get; set; }
+        private string PropertyValue { get; set; }
+        private string DataOwner { get; set; }
+        private DateTime? InsertionTime { get; set; }
+        private string Confidence { get; set; }
+        public int? ProfileId { get; set; }
+        private DateTime? LastAccessTime { get; set; }
+        private string FileName { get; set; }
+        private string FolderName { get; set; }
+        private string FilePath { get; set; }
+        public int? FileNameId { get; set; }
+        private string SiteCollectionURL { get; set; }
+        private string WebURL { get; set; }
+        private string ObjectType { get; set; }
+        private string ReservedStr1 { get; set; }
+        private string ReservedStr2 { get; set; }
+        public int ReservedInt1 { get; set; }
+        public int ReservedInt2 { get; set; }
+        private DateTime? ReservedDateTime { get; set; }
+    }
+
+    /// <summary>
+    /// Dropbox Error Info- DropboxErrorTable initializated
+    /// </summary> 
+    [Table(Name = "tblDropboxErrorInfo")]
+    public class DropboxErrorTable
+    {
+        [Key]
+        public int Id { get; set; }
+
+        public int? ProfileId { get; set; }
+        public string ServerName { get; set; }
+        public string ClassifierType { get; set; }
+        public string AgentServer { get; set; }
+        public string FileName { get; set; }
+        public string FolderName { get; set; }
+        public string FilePath { get; set; }
+        public int? FileNameId { get; set; }
+        public string SiteCollectionURL { get; set; }
+        public string WebURL { get; set; }
+        public string ObjectType { get; set; }
+        public string ErrorMessage { get; set; }
+        public DateTime? ErrorTime { get; set; }
+        public string Criticality { get; set; }
+        public int? ReservedInt1 { get; set; }
+        public int? ReservedInt2 { get; set; }
+        public string ReservedStr1 { get; set; }
+        public string ReservedStr2 { get; set; }
+        private DateTime? ReservedDateTime { get; set; }
+    }
+
+    /// <summary>
+    /// Dropbox Server Details - DropboxServerDetailsTable initializated
+    /// </summary> 
+    [Table(Name = "DropboxServerDetails")]
+    public class DropboxServerDetailsTable
+    {
+        [Key]
+        public string DropboxServer { get; set; }
+    }
+    
+    /// <summary>
+    /// A common interface, all DalSave class must implement
+    /// </summary>
+    public interface IDalSave
+    {
+        /// <summary>
+        /// To create database context repository
+        /// </summary>
+        void CreateRepository();
+
+        /// <summary>
+        /// To generic data type
+        /// </summary>
+        /// <param name="data">You can pass any data</param>
+        /// <param name="helper">extra parameter to create correct context repository</param> 
+        /// <returns>Returns true or false</returns>
+        bool SaveData(object data, ref object helper);
+    }
+
+    /// <summary>
+    /// IDal interface
+    /// </summary>
+    /// <typeparam name="AnyType">Any data type as type paramemter</typeparam>
+    public interface IDal<AnyType>
+    {
+        /// <summary>
+        /// Add a data of given type
+        /// </summary>
+        /// <param name="anyType">Any data</param>
+        void Add(AnyType anyType);
+
+        /// <summary>
+        /// Save what you have add
+        /// </summary>
+        void Save();
+
+        /// <summary>
+        /// Return the list of data types in the database table
+        /// </summary>
+        /// <returns>You will get back a list of tables in the database</returns>
+        IQueryable<AnyType> Search();
+
+        /// <summary>
+        /// To fileter out specific data
+        /// </summary>
+        /// <param name="predicate">Write a condition to filter out the differance.
+        /// 
+        /// Example: Repository.Search(p=>p.Id==2)</param>
+        /// <returns>Returns a list of data as per the condition</returns>
+        IEnumerable<AnyType> Search(Func<AnyType, bool> predicate);
+
+        /// <summary>
+        /// To remove a row completely as given data list
+        /// </summary>
+        /// <param name="anyTypes">A list of data to remove</param>
+        void Remove(IEnumerable<AnyType> anyTypes);
+
+    }
+}
