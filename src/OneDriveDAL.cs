@@ -4,6 +4,7 @@ namespace DataAccessLayer
 	using System.Linq;
 	using System.Data.Linq;
 	using System.Data.Linq.Mapping;
+	using System.Data.Entity;
 	using System.ComponentModel.DataAnnotations;
 	using System.Collections.Generic;
 
@@ -35,6 +36,19 @@ namespace DataAccessLayer
         public int ReservedInt2 { get; set; }
         private DateTime? ReservedDateTime { get; set; }
 	}
+
+    public class ExchSensitiveDataTableDal : EfDal<ExchSensitiveDataTable>
+    {
+        public ExchSensitiveDataTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<ExchSensitiveDataTable>().ToTable("tblExchangeSensitiveData");
+        }
+    }
     
     /// <summary>
     /// Exchange Error Info- ExchangeErrorTable initializated
@@ -62,6 +76,19 @@ namespace DataAccessLayer
         private DateTime? ReservedDateTime { get; set; }
     }
 
+    public class ExchangeErrorDal : EfDal<ExchangeErrorTable>
+    {
+        public ExchangeErrorDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<ExchangeErrorTable>().ToTable("tblExchErrorInfo");
+        }
+    }
+
     /// <summary>
     /// Exchange Server Details - ExchangeServerDetailsTable initializated
     /// </summary>
@@ -70,6 +97,19 @@ namespace DataAccessLayer
     {
         [Key]
         public string ExchangeServer { get; set; }
+    }
+
+    public class ExchangeServerDetailsTableDal : EfDal<ExchangeServerDetailsTable>
+    {
+        public ExchangeServerDetailsTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<ExchangeServerDetailsTable>().ToTable("ExchangeServerDetails");
+        }
     }
 
 	/// <summary>
@@ -104,6 +144,19 @@ namespace DataAccessLayer
         public int ReservedInt2 { get; set; }
         private DateTime? ReservedDateTime { get; set; }
 	}
+
+    public class SPSensitiveDataTableDal : EfDal<SPSensitiveDataTable>
+    {
+        public SPSensitiveDataTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<SPSensitiveDataTable>().ToTable("tblSharePointSensitiveData");
+        }
+    }
     /// <summary>
     /// SharePoint Error Info- SharePointErrorTable initializated
     /// </summary>   
@@ -134,6 +187,19 @@ namespace DataAccessLayer
         private DateTime? ReservedDateTime { get; set; }
     }
 
+    public class SharePointErrorDal : EfDal<SharePointErrorTable>
+    {
+        public SharePointErrorDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<SharePointErrorTable>().ToTable("tblSPErrorInfo");
+        }
+    }
+
     /// <summary>
     /// SharePoint Server Details - SharePointServerDetailsTable initializated
     /// </summary>
@@ -142,6 +208,19 @@ namespace DataAccessLayer
     {
         [Key]
         public string SharePointServer { get; set; }
+    }
+
+    public class SharePointServerDetailsTableDal : EfDal<SharePointServerDetailsTable>
+    {
+        public SharePointServerDetailsTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<SharePointServerDetailsTable>().ToTable("SharePointServerDetails");
+        }
     }
 
     /// <summary>
@@ -161,6 +240,19 @@ namespace DataAccessLayer
         private string _To { get; set; }
         private string AlertType { get; set; }
         private string _Action { get; set; }
+    }
+
+    public class ExAlertInfoTableDal : EfDal<ExAlertInfoTable>
+    {
+        public ExAlertInfoTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<ExAlertInfoTable>().ToTable("tblExchangeAlertInfoTable");
+        }
     }
 
     /// <summary>
@@ -199,6 +291,19 @@ namespace DataAccessLayer
         private DateTime? ReservedDateTime { get; set; }
     }
 
+    public class ODSensitiveDataTableDal : EfDal<ODSensitiveDataTable>
+    {
+        public ODSensitiveDataTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<ODSensitiveDataTable>().ToTable("tblOneDriveSensitiveData");
+        }
+    }
+
     /// <summary>
     /// OneDrive Error Info- OneDriveErrorTable initializated
     /// </summary> 
@@ -229,6 +334,19 @@ namespace DataAccessLayer
         private DateTime? ReservedDateTime { get; set; }
     }
 
+    public class OneDriveErrorDal : EfDal<OneDriveErrorTable>
+    {
+        public OneDriveErrorDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<OneDriveErrorTable>().ToTable("tblODErrorInfo");
+        }
+    }
+
     /// <summary>
     /// OneDrive Server Details - OneDriveServerDetailsTable initializated
     /// </summary> 
@@ -237,6 +355,19 @@ namespace DataAccessLayer
     {
         [Key]
         public string OneDriveServer { get; set; }
+    }
+
+    public class OneDriveServerDetailsTableDal : EfDal<OneDriveServerDetailsTable>
+    {
+        public OneDriveServerDetailsTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<OneDriveServerDetailsTable>().ToTable("OneDriveServerDetails");
+        }
     }
 
     /// <summary>
@@ -270,6 +401,19 @@ namespace DataAccessLayer
         private DateTime? ReservedDateTime { get; set; }
     }
 
+    public class DropboxSensitiveDataTableDal : EfDal<DropboxSensitiveDataTable>
+    {
+        public DropboxSensitiveDataTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<DropboxSensitiveDataTable>().ToTable("tblDropBoxSensitiveData");
+        }
+    }
+
     /// <summary>
     /// Dropbox Error Info- DropboxErrorTable initializated
     /// </summary> 
@@ -300,6 +444,19 @@ namespace DataAccessLayer
         private DateTime? ReservedDateTime { get; set; }
     }
 
+    public class DropboxErrorDal : EfDal<DropboxErrorTable>
+    {
+        public DropboxErrorDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<DropboxErrorTable>().ToTable("tblDropboxErrorInfo");
+        }
+    }
+
     /// <summary>
     /// Dropbox Server Details - DropboxServerDetailsTable initializated
     /// </summary> 
@@ -308,6 +465,19 @@ namespace DataAccessLayer
     {
         [Key]
         public string DropboxServer { get; set; }
+    }
+
+    public class DropboxServerDetailsTableDal : EfDal<DropboxServerDetailsTable>
+    {
+        public DropboxServerDetailsTableDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<DropboxServerDetailsTable>().ToTable("DropboxServerDetails");
+        }
     }
     
     /// <summary>

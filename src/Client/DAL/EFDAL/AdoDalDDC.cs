@@ -2,7 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.Linq;
 using System.IO;
-using ErrorHandler;
 
 namespace DataAccessLayer
 {

@@ -82,6 +82,19 @@ namespace DataAccessLayer
         public System.Nullable<System.DateTime> ReservedDate1 { get; set; }
     }
 
+    public class ProfileDal : EfDal<ProfileTable>
+    {
+        public ProfileDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<ProfileTable>().ToTable("tblProfileInfo");
+        }
+    }
+
     [Table(Name = "tblTemplateInfo")]
     public class TemplateTable
     {
@@ -103,6 +116,19 @@ namespace DataAccessLayer
         public System.String ReservedStr2 { get; set; }
     }
 
+    public class TemplateDal : EfDal<TemplateTable>
+    {
+        public TemplateDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<TemplateTable>().ToTable("tblTemplateInfo");
+        }
+    }
+
     [Table(Name = "tblTagInfo")]
     public class TagTable
     {
@@ -122,6 +148,19 @@ namespace DataAccessLayer
         public System.String ReservedStr1 { get; set; }
 
         public System.String ReservedStr2 { get; set; }
+    }
+
+    public class TagDal : EfDal<TagTable>
+    {
+        public TagDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<TagTable>().ToTable("tblTagInfo");
+        }
     }
 
     [Table(Name = "tblPatternInfo")]
@@ -147,6 +186,19 @@ namespace DataAccessLayer
         public System.String ReservedStr1 { get; set; }
 
         public System.String ReservedStr2 { get; set; }
+    }
+
+    public class PatternDal : EfDal<PatternTable>
+    {
+        public PatternDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<PatternTable>().ToTable("tblPatternInfo");
+        }
     }
 
     [Table(Name = "tblErrorInfo")]
@@ -181,6 +233,19 @@ namespace DataAccessLayer
 
     }
 
+    public class ErrorDal : EfDal<ErrorTable>
+    {
+        public ErrorDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<ErrorTable>().ToTable("tblErrorInfo");
+        }
+    }
+
     [Table(Name = "tblFsrmStatus")]
     public class FsrmStatusTable
     {
@@ -188,6 +253,19 @@ namespace DataAccessLayer
         public System.Int32 Id { get; set; }
 
         public System.Nullable<System.Byte> Status { get; set; }
+    }
+
+    public class FsrmStatusDal : EfDal<FsrmStatusTable>
+    {
+        public FsrmStatusDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<FsrmStatusTable>().ToTable("tblFsrmStatus");
+        }
     }
 
     [Table(Name = "tblLicStatus")]
@@ -203,6 +281,19 @@ namespace DataAccessLayer
         public System.String ReservedStr1 { get; set; }
     }
 
+    public class LicensingStatusDal : EfDal<LicenseStatusTable>
+    {
+        public LicensingStatusDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<LicenseStatusTable>().ToTable("tblLicStatus");
+        }
+    }
+
     [Table(Name = "tblVersionInfo")]
     public class VersionInfoTable
     {
@@ -214,6 +305,19 @@ namespace DataAccessLayer
         public System.Nullable<System.Int32> ReservedInt1 { get; set; }
 
         public System.String ReservedStr1 { get; set; }
+    }
+
+    public class VersionInfoDal : EfDal<VersionInfoTable>
+    {
+        public VersionInfoDal(string connectionString) :
+            base(connectionString)
+        {
+        }
+
+        protected override void OnModelCreating(DbModelBuilder modelBuilder)
+        {
+            modelBuilder.Entity<VersionInfoTable>().ToTable("tblVersionInfo");
+        }
     }
 
     [Table(Name = "FileAccessRef")]
