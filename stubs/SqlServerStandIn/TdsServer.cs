@@ -53,7 +53,12 @@ namespace SqlServerStandIn
                         TcpClient client = listener.AcceptTcpClient();
                         lock (clients)
                             clients.Add(client);
-                        new Thread(() => new TdsSession(this, client).Run()) { IsBackground = true }.Start();
+                        new Thread(() =>
+                        {
+                            new TdsSession(this, client).Run();
+                            lock (clients)
+                                clients.Remove(client);
+                        }) { IsBackground = true }.Start();
                     }
                 }
                 catch (SocketException)
