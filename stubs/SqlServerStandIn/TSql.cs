@@ -107,18 +107,28 @@ namespace SqlServerStandIn
             return toks.Count;
         }
 
-        // A statement, or an expression, in SQLite's dialect.
-        public static string Translate(List<Tok> toks)
+        // A statement, or an expression, in SQLite's dialect; bits gets the names of the select items
+        // that are a cast to bit, which SQLite returns as integers.
+        public static string Translate(List<Tok> toks, HashSet<string> bits = null)
         {
             StringBuilder sql = new StringBuilder();
             Stack<(int Depth, string Count)> limits = new Stack<(int, string)>();
             int depth = 0;
+            bool bit = false;
             for (int k = 0; k < toks.Count; k++)
             {
                 Tok t = toks[k];
                 Tok next = k + 1 < toks.Count ? toks[k + 1] : default;
                 Tok previous = k > 0 ? toks[k - 1] : default;
                 string text = t.Text;
+                if (depth == 1 && t.Is("bit") && previous.Is("AS"))
+                    bit = true;
+                else if (depth == 0 && (t.Text == "," || t.Is("AS")))
+                {
+                    if (bit && t.Is("AS"))
+                        bits?.Add(next.Text);
+                    bit = false;
+                }
                 if (t.IsName && next.Text == "." && t.Text.Equals("dbo", StringComparison.OrdinalIgnoreCase))
                 {
                     k++;
@@ -158,7 +168,7 @@ namespace SqlServerStandIn
                 else if (t.Kind == 'v' && t.Text.Equals("@@ROWCOUNT", StringComparison.OrdinalIgnoreCase))
                     text = "changes()";
                 else if (t.Text == "+" && (previous.Kind == 's' || next.Kind == 's'))
-                    text = "||";
+                    text = "COLLATE NOCASE ||"; // compared as the database's CI collation does
                 else if (t.Text == "(")
                     depth++;
                 else if (t.Text == ")")

@@ -446,11 +446,14 @@ CREATE TEMP VIEW INFORMATION_SCHEMA_COLUMNS AS SELECT 'dbo' AS TABLE_SCHEMA, o.n
             else if (s[0].Is("ALTER") && s.Any(t => t.Is("COLUMN")))
                 WriteDone(doneToken, More, 0, 0);
             else
-                Query(s[0].Is("CREATE") && s[1].Is("TABLE") ? TSql.TranslateCreateTable(s) : s[0].Is("CREATE") ? TSql.TranslateCreateIndex(s) : TSql.Translate(s),
-                    variables, s[0].Is("INSERT") || s[0].Is("UPDATE") || s[0].Is("DELETE"));
+            {
+                HashSet<string> bits = new HashSet<string>();
+                Query(s[0].Is("CREATE") && s[1].Is("TABLE") ? TSql.TranslateCreateTable(s) : s[0].Is("CREATE") ? TSql.TranslateCreateIndex(s) : TSql.Translate(s, bits),
+                    variables, s[0].Is("INSERT") || s[0].Is("UPDATE") || s[0].Is("DELETE"), bits);
+            }
         }
 
-        private void Query(string sql, Dictionary<string, object> variables, bool counted)
+        private void Query(string sql, Dictionary<string, object> variables, bool counted, HashSet<string> bits)
         {
             using (SqliteCommand command = Command(sql, variables))
             using (SqliteDataReader reader = command.ExecuteReader())
@@ -473,7 +476,7 @@ CREATE TEMP VIEW INFORMATION_SCHEMA_COLUMNS AS SELECT 'dbo' AS TABLE_SCHEMA, o.n
                 output.Write((ushort)declared.Length);
                 for (int i = 0; i < declared.Length; i++)
                 {
-                    types[i] = ColumnType(declared[i], rows.Select(row => row[i]).ToList());
+                    types[i] = ColumnType(bits.Contains(reader.GetName(i)) ? "bit" : declared[i], rows.Select(row => row[i]).ToList());
                     output.Write(0);
                     output.Write((ushort)1);
                     output.Write(types[i].Type);
