@@ -16,25 +16,25 @@ namespace DataAccessLayer
 	{
         [Key]
 	    public int Id { get; set; }
-        private DateTime? _When { get; set; }
-        private string MailPath { get; set; }
-        private string ClassificationType { get; set; }
-        private string PropertyValue { get; set; }
-        private string DataOwner { get; set; }
-        private DateTime? InsertionTime { get; set; }
-        private string ExchangeServer { get; set; }
-        private string Confidence { get; set; }
-        private string Subject { get; set; }
-        private string MailboxName { get; set; }
+        public DateTime? _When { get; set; }
+        public string MailPath { get; set; }
+        public string ClassificationType { get; set; }
+        public string PropertyValue { get; set; }
+        public string DataOwner { get; set; }
+        public DateTime? InsertionTime { get; set; }
+        public string ExchangeServer { get; set; }
+        public string Confidence { get; set; }
+        public string Subject { get; set; }
+        public string MailboxName { get; set; }
         public int? ProfileId { get; set; }
-        private string ItemGUID { get; set; }
-        private DateTime? LastAccessTime { get; set; }
-        private string ReservedStr1 { get; set; }
-        private string ReservedStr2 { get; set; }
+        public string ItemGUID { get; set; }
+        public DateTime? LastAccessTime { get; set; }
+        public string ReservedStr1 { get; set; }
+        public string ReservedStr2 { get; set; }
 
         public int ReservedInt1 { get; set; }
         public int ReservedInt2 { get; set; }
-        private DateTime? ReservedDateTime { get; set; }
+        public DateTime? ReservedDateTime { get; set; }
 	}
 
     public class ExchSensitiveDataTableDal : EfDal<ExchSensitiveDataTable>
@@ -73,7 +73,7 @@ namespace DataAccessLayer
         public int? ReservedInt2 { get; set; }
         public string ReservedStr1 { get; set; }
         public string ReservedStr2 { get; set; }
-        private DateTime? ReservedDateTime { get; set; }
+        public DateTime? ReservedDateTime { get; set; }
     }
 
     public class ExchangeErrorDal : EfDal<ExchangeErrorTable>
@@ -120,29 +120,29 @@ namespace DataAccessLayer
 	{
         [Key]
         public int Id { get; set; }
-        private DateTime? _When { get; set; }
-        private string CentralAdminURL { get; set; }
-        private string ClassificationType { get; set; }
-        private string PropertyValue { get; set; }
-        private string DataOwner { get; set; }
-        private DateTime? InsertionTime { get; set; }
-        private string Confidence { get; set; }
+        public DateTime? _When { get; set; }
+        public string CentralAdminURL { get; set; }
+        public string ClassificationType { get; set; }
+        public string PropertyValue { get; set; }
+        public string DataOwner { get; set; }
+        public DateTime? InsertionTime { get; set; }
+        public string Confidence { get; set; }
         public int? ProfileId { get; set; }
-        private DateTime? LastAccessTime { get; set; }
-        private string AbsolutePath { get; set; }
-        private string ListItemName { get; set; }
+        public DateTime? LastAccessTime { get; set; }
+        public string AbsolutePath { get; set; }
+        public string ListItemName { get; set; }
         public int? ListItemId { get; set; }
-        private string SiteCollectionURL { get; set; }
-        private string WebURL { get; set; }
-        private string ListName { get; set; }
-        private string ObjectType { get; set; }
-        private string ObjectName { get; set; }
-        private string ReservedStr1 { get; set; }
-        private string ReservedStr2 { get; set; }
+        public string SiteCollectionURL { get; set; }
+        public string WebURL { get; set; }
+        public string ListName { get; set; }
+        public string ObjectType { get; set; }
+        public string ObjectName { get; set; }
+        public string ReservedStr1 { get; set; }
+        public string ReservedStr2 { get; set; }
 
         public int ReservedInt1 { get; set; }
         public int ReservedInt2 { get; set; }
-        private DateTime? ReservedDateTime { get; set; }
+        public DateTime? ReservedDateTime { get; set; }
 	}
 
     public class SPSensitiveDataTableDal : EfDal<SPSensitiveDataTable>
@@ -184,7 +184,7 @@ namespace DataAccessLayer
         public int? ReservedInt2 { get; set; }
         public string ReservedStr1 { get; set; }
         public string ReservedStr2 { get; set; }
-        private DateTime? ReservedDateTime { get; set; }
+        public DateTime? ReservedDateTime { get; set; }
     }
 
     public class SharePointErrorDal : EfDal<SharePointErrorTable>
@@ -231,15 +231,15 @@ namespace DataAccessLayer
     {
         [Key]
         public int Id { get; set; }
-        private DateTime? _When { get; set; }
-        private string EmailBody { get; set; }
-        private string Subject { get; set; }
+        public DateTime? _When { get; set; }
+        public string EmailBody { get; set; }
+        public string Subject { get; set; }
         public int? Status { get; set; }
-        private string Message { get; set; }
-        private string _From { get; set; }
-        private string _To { get; set; }
-        private string AlertType { get; set; }
-        private string _Action { get; set; }
+        public string Message { get; set; }
+        public string _From { get; set; }
+        public string _To { get; set; }
+        public string AlertType { get; set; }
+        public string _Action { get; set; }
     }
 
     public class ExAlertInfoTableDal : EfDal<ExAlertInfoTable>
@@ -263,32 +263,32 @@ namespace DataAccessLayer
     {
         [Key]
         public int Id { get; set; }
-        private DateTime? _When { get; set; }
-        private string CentralAdminURL { get; set; }
-        private string ClassificationType { get; set; }
-        private string PropertyValue { get; set; }
-        private string DataOwner { get; set; }
-        private DateTime? InsertionTime { get; set; }
-        private string Confidence { get; set; }
+        public DateTime? _When { get; set; }
+        public string CentralAdminURL { get; set; }
+        public string ClassificationType { get; set; }
+        public string PropertyValue { get; set; }
+        public string DataOwner { get; set; }
+        public DateTime? InsertionTime { get; set; }
+        public string Confidence { get; set; }
         public int? ProfileId { get; set; }
-        private DateTime? LastAccessTime { get; set; }
-        private string AbsolutePath { get; set; }
-        private string ListItemName { get; set; }
+        public DateTime? LastAccessTime { get; set; }
+        public string AbsolutePath { get; set; }
+        public string ListItemName { get; set; }
         public int? ListItemId { get; set; }
-        private string SiteCollectionURL { get; set; }
-        private string WebURL { get; set; }
-        private string ListName { get; set; }
-        private string ObjectType { get; set; }
-        private string ObjectName { get; set; }
+        public string SiteCollectionURL { get; set; }
+        public string WebURL { get; set; }
+        public string ListName { get; set; }
+        public string ObjectType { get; set; }
+        public string ObjectName { get; set; }
         public int? MonetaryValue { get; set; }
-        private string TemplateNames { get; set; }
-        private string ReservedStr1 { get; set; }
-        private string ReservedStr2 { get; set; }
-        private string ReservedStr3 { get; set; }
+        public string TemplateNames { get; set; }
+        public string ReservedStr1 { get; set; }
+        public string ReservedStr2 { get; set; }
+        public string ReservedStr3 { get; set; }
         public int ReservedInt1 { get; set; }
         public int ReservedInt2 { get; set; }
         public int ReservedInt3 { get; set; }
-        private DateTime? ReservedDateTime { get; set; }
+        public DateTime? ReservedDateTime { get; set; }
     }
 
     public class ODSensitiveDataTableDal : EfDal<ODSensitiveDataTable>
@@ -331,7 +331,7 @@ namespace DataAccessLayer
         public int? ReservedInt2 { get; set; }
         public string ReservedStr1 { get; set; }
         public string ReservedStr2 { get; set; }
-        private DateTime? ReservedDateTime { get; set; }
+        public DateTime? ReservedDateTime { get; set; }
     }
 
     public class OneDriveErrorDal : EfDal<OneDriveErrorTable>
@@ -378,27 +378,27 @@ namespace DataAccessLayer
     {
         [Key]
         public int Id { get; set; }
-        private DateTime? _When { get; set; }
-        private string ServerName { get; set; }
-        private string ClassificationType { get; set; }
-        private string PropertyValue { get; set; }
-        private string DataOwner { get; set; }
-        private DateTime? InsertionTime { get; set; }
-        private string Confidence { get; set; }
+        public DateTime? _When { get; set; }
+        public string ServerName { get; set; }
+        public string ClassificationType { get; set; }
+        public string PropertyValue { get; set; }
+        public string DataOwner { get; set; }
+        public DateTime? InsertionTime { get; set; }
+        public string Confidence { get; set; }
         public int? ProfileId { get; set; }
-        private DateTime? LastAccessTime { get; set; }
-        private string FileName { get; set; }
-        private string FolderName { get; set; }
-        private string FilePath { get; set; }
+        public DateTime? LastAccessTime { get; set; }
+        public string FileName { get; set; }
+        public string FolderName { get; set; }
+        public string FilePath { get; set; }
         public int? FileNameId { get; set; }
-        private string SiteCollectionURL { get; set; }
-        private string WebURL { get; set; }
-        private string ObjectType { get; set; }
-        private string ReservedStr1 { get; set; }
-        private string ReservedStr2 { get; set; }
+        public string SiteCollectionURL { get; set; }
+        public string WebURL { get; set; }
+        public string ObjectType { get; set; }
+        public string ReservedStr1 { get; set; }
+        public string ReservedStr2 { get; set; }
         public int ReservedInt1 { get; set; }
-        public int ReservedInt2 { get; set; }
-        private DateTime? ReservedDateTime { get; set; }
+        public long ReservedInt2 { get; set; }
+        public DateTime? ReservedDateTime { get; set; }
     }
 
     public class DropboxSensitiveDataTableDal : EfDal<DropboxSensitiveDataTable>
@@ -441,7 +441,7 @@ namespace DataAccessLayer
         public int? ReservedInt2 { get; set; }
         public string ReservedStr1 { get; set; }
         public string ReservedStr2 { get; set; }
-        private DateTime? ReservedDateTime { get; set; }
+        public DateTime? ReservedDateTime { get; set; }
     }
 
     public class DropboxErrorDal : EfDal<DropboxErrorTable>

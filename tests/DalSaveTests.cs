@@ -160,6 +160,43 @@ namespace DataAccessLayer.Tests
         }
 
         [Fact]
+        public void SensitiveDataAndAlertDalsStoreEveryColumn()
+        {
+            DateTime when = new DateTime(2026, 12, 1, 10, 0, 0);
+            RiskAnalysisTableDal risk = new RiskAnalysisTableDal(connectionString);
+            risk.Add(new RiskAnalysisTable { Reserved1 = "r1", FilePath = @"\\fs01\hr\a.xlsx", _When = when });
+            risk.Save();
+            ExchSensitiveDataTableDal exchange = new ExchSensitiveDataTableDal(connectionString);
+            exchange.Add(new ExchSensitiveDataTable { MailPath = "Inbox/1", Subject = "Salaries" });
+            exchange.Save();
+            SPSensitiveDataTableDal sharePoint = new SPSensitiveDataTableDal(connectionString);
+            sharePoint.Add(new SPSensitiveDataTable { AbsolutePath = "/sites/hr/a.docx", DataOwner = "hr" });
+            sharePoint.Save();
+            ExAlertInfoTableDal alert = new ExAlertInfoTableDal(connectionString);
+            alert.Add(new ExAlertInfoTable { Subject = "PII found", _To = "admin", Status = 1 });
+            alert.Save();
+            ODSensitiveDataTableDal oneDrive = new ODSensitiveDataTableDal(connectionString);
+            oneDrive.Add(new ODSensitiveDataTable { AbsolutePath = "/personal/a.xlsx", TemplateNames = "GDPR" });
+            oneDrive.Save();
+            DropboxSensitiveDataTableDal dropbox = new DropboxSensitiveDataTableDal(connectionString);
+            dropbox.Add(new DropboxSensitiveDataTable { FilePath = "/hr/a.pdf", DataOwner = "hr", ReservedInt2 = 5000000000 });
+            dropbox.Save();
+
+            RiskAnalysisTable riskRow = new RiskAnalysisTableDal(connectionString).Search().Single();
+            Assert.Equal((@"\\fs01\hr\a.xlsx", when), (riskRow.FilePath, riskRow._When.Value));
+            ExchSensitiveDataTable exchangeRow = new ExchSensitiveDataTableDal(connectionString).Search().Single();
+            Assert.Equal(("Inbox/1", "Salaries"), (exchangeRow.MailPath, exchangeRow.Subject));
+            SPSensitiveDataTable sharePointRow = new SPSensitiveDataTableDal(connectionString).Search().Single();
+            Assert.Equal(("/sites/hr/a.docx", "hr"), (sharePointRow.AbsolutePath, sharePointRow.DataOwner));
+            ExAlertInfoTable alertRow = new ExAlertInfoTableDal(connectionString).Search().Single();
+            Assert.Equal(("PII found", "admin"), (alertRow.Subject, alertRow._To));
+            ODSensitiveDataTable oneDriveRow = new ODSensitiveDataTableDal(connectionString).Search().Single();
+            Assert.Equal(("/personal/a.xlsx", "GDPR"), (oneDriveRow.AbsolutePath, oneDriveRow.TemplateNames));
+            DropboxSensitiveDataTable dropboxRow = new DropboxSensitiveDataTableDal(connectionString).Search().Single();
+            Assert.Equal(("/hr/a.pdf", "hr", 5000000000), (dropboxRow.FilePath, dropboxRow.DataOwner, dropboxRow.ReservedInt2));
+        }
+
+        [Fact]
         public void CreateRepositoryWithAWrongPasswordThrowsAndSaveDataOfAnotherTypeReturnsFalse()
         {
             DalSave wrongPassword = new DalSave(standIn.NewDatabase("wrong"));

@@ -349,22 +349,22 @@ namespace DataAccessLayer
     [Table(Name = "RiskAnalysis")]
     public class RiskAnalysisTable
     {
-        System.Nullable<System.DateTime> _When { get; set; }
-        System.String FilePath { get; set; }
-        System.String ClassificationType { get; set; }
-        System.String PropertyValue { get; set; }
-        System.String DataOwner { get; set; }
-        System.Nullable<System.DateTime> InsertionTime { get; set; }
-        System.String FileServer { get; set; }
-        System.String Confidence { get; set; }
-        System.String ReservedStr1 { get; set; }
-        System.String ReservedStr2 { get; set; }
+        public System.Nullable<System.DateTime> _When { get; set; }
+        public System.String FilePath { get; set; }
+        public System.String ClassificationType { get; set; }
+        public System.String PropertyValue { get; set; }
+        public System.String DataOwner { get; set; }
+        public System.Nullable<System.DateTime> InsertionTime { get; set; }
+        public System.String FileServer { get; set; }
+        public System.String Confidence { get; set; }
+        public System.String ReservedStr1 { get; set; }
+        public System.String ReservedStr2 { get; set; }
         public System.Int32 ReservedInt1 { get; set; }
         public System.Int32 ReservedInt2 { get; set; }
-        System.Nullable<System.DateTime> ReservedDateTime { get; set; }
+        public System.Nullable<System.DateTime> ReservedDateTime { get; set; }
         [Key]
-        System.String Reserved1 { get; set; }
-        System.Int32 Reserved2 { get; set; }
+        public System.String Reserved1 { get; set; }
+        public System.Int32 Reserved2 { get; set; }
 
     }
 
