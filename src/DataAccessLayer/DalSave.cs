@@ -137,24 +137,24 @@ namespace DataAccessLayer
             bool result = true;
             try
             {
-                var profileCount = dalProfile.Search().Where(item => item.Name == profile.Name).FirstOrDefault();
+                var profileTable = dalProfile.Search().Where(item => item.Name == profile.Name).FirstOrDefault();
 
                 bool isNewProfile = false;
-                if (profileCount == null)
+                if (profileTable == null)
                 {
-                    profileCount = new ProfileTable();
+                    profileTable = new ProfileTable();
                     isNewProfile = true;
                 }
                 
-                profileCount.Name = profile.Name;
-                profileCount.DistributionServer = profile.DistributedClassifier;
+                profileTable.Name = profile.Name;
+                profileTable.DistributionServer = profile.DistributedClassifier;
 
                 if (profile.Schedule != null && profile.Schedule.Length > 0)
                 {
                     try
                     {
                         string scheduleString = ProfileScheduleFormat.FormatScheduleStringBeforeDBInsertion(profile.Schedule);
-                        profileCount.ScheduleInfo = scheduleString;
+                        profileTable.ScheduleInfo = scheduleString;
                     }
                     catch (Exception)
                     {
@@ -162,14 +162,14 @@ namespace DataAccessLayer
                 }
                
                 else
-                    profileCount.ScheduleInfo = "";
+                    profileTable.ScheduleInfo = "";
 
                 if (isNewProfile)
                 {
-                    profileCount.ClassifyNow = profile.ClassifyNow;
-                    profileCount.StopScan = profile.StopScan;
-                    profileCount.ProfileData = XMLGenerator.CreateXMLString(profile, typeof(Profile));
-                    dalProfile.Add(profileCount);
+                    profileTable.ClassifyNow = profile.ClassifyNow;
+                    profileTable.StopScan = profile.StopScan;
+                    profileTable.ProfileData = XMLGenerator.CreateXMLString(profile, typeof(Profile));
+                    dalProfile.Add(profileTable);
                     if (profile.ClassifyNow == 1)
                     {
                         if(localChecksum != null)
@@ -184,34 +184,34 @@ namespace DataAccessLayer
                 }
                 else
                 {
-                    if (profileCount.Checksum != profile.Checksum)
+                    if (profileTable.Checksum != profile.Checksum)
                     {
                         if (profile.ClassifyNow == 1)
                         {
-                            profileCount.ClassifyNow = profile.ClassifyNow;
+                            profileTable.ClassifyNow = profile.ClassifyNow;
                             if (localChecksum != null)
                                 (localChecksum as ProfileChecksum).ClassifyChecksum = profile.Checksum;
                         }
                         if (profile.StopScan == 1)
                         {
-                            profileCount.StopScan = profile.StopScan;
+                            profileTable.StopScan = profile.StopScan;
                             if (localChecksum != null)
                                 (localChecksum as ProfileChecksum).StopScanChecksum = profile.Checksum;
                         }
                     }
 
-                    if (profileCount.ClassifyNow == 1)
-                        profile.ClassifyNow = profileCount.ClassifyNow.Value;
-                    if (profileCount.StopScan == 1)
-                        profile.StopScan = profileCount.StopScan.Value;
+                    if (profileTable.ClassifyNow == 1)
+                        profile.ClassifyNow = profileTable.ClassifyNow.Value;
+                    if (profileTable.StopScan == 1)
+                        profile.StopScan = profileTable.StopScan.Value;
 
-                    profileCount.ProfileData = XMLGenerator.CreateXMLString(profile, typeof(Profile));
+                    profileTable.ProfileData = XMLGenerator.CreateXMLString(profile, typeof(Profile));
                 }
 
-                profileCount.Checksum = profile.Checksum;
-                profileCount.ReservedInt1 = profile.OnTheFlyClassification;
-                profileCount.ReservedInt2 = profile.FileServerDBInfoChecksum;
-                profileCount.ReservedStr1 = profile.FileServerConnectionString;
+                profileTable.Checksum = profile.Checksum;
+                profileTable.ReservedInt1 = profile.OnTheFlyClassification;
+                profileTable.ReservedInt2 = profile.FileServerDBInfoChecksum;
+                profileTable.ReservedStr1 = profile.FileServerConnectionString;
 
                 dalProfile.Save();
             }
@@ -282,23 +282,23 @@ namespace DataAccessLayer
 
         private void AddTag(Tag tag)
         {
-            var tagCount = dalTag.Search().Where(item => item.Name == tag.Name).FirstOrDefault();
+            var tagTable = dalTag.Search().Where(item => item.Name == tag.Name).FirstOrDefault();
             bool isNewTag = false;
-            if (tagCount == null)
+            if (tagTable == null)
             {
-                tagCount = new TagTable();
+                tagTable = new TagTable();
                 isNewTag = true;
             }
-            tagCount.Name = tag.Name ;
-            tagCount.Description = tag.Description;
-            tagCount.Type = tag.Type;
-            tagCount.Patterns = "";
+            tagTable.Name = tag.Name ;
+            tagTable.Description = tag.Description;
+            tagTable.Type = tag.Type;
+            tagTable.Patterns = "";
             foreach (Pattern pattern in tag.Patterns.PatternList)
             {
-                tagCount.Patterns = tagCount.Patterns + pattern.Name + ", ";
+                tagTable.Patterns = tagTable.Patterns + pattern.Name + ", ";
             }
             if (isNewTag)
-                dalTag.Add(tagCount);
+                dalTag.Add(tagTable);
         }
 
         private bool SavePattern(Pattern pattern)
@@ -433,14 +433,14 @@ namespace DataAccessLayer
             bool result = true;
             try
             {
-                var count = dalFsrmStatus.Search().FirstOrDefault();
-                if (count == null)
+                var fsrmStatusTable = dalFsrmStatus.Search().FirstOrDefault();
+                if (fsrmStatusTable == null)
                 {
-                    count = new FsrmStatusTable();
-                    dalFsrmStatus.Add(count);
+                    fsrmStatusTable = new FsrmStatusTable();
+                    dalFsrmStatus.Add(fsrmStatusTable);
                 }
 
-                count.Status = status;
+                fsrmStatusTable.Status = status;
 
                 dalFsrmStatus.Save();
             }
@@ -454,19 +454,19 @@ namespace DataAccessLayer
         }
 
 
-        private bool SaveVersionInfo(string VersionInfo)
+        private bool SaveVersionInfo(string versionInfo)
         {
             bool result = true;
             try
             {
-                var count = dalVersionInfo.Search().FirstOrDefault();
-                if (count == null)
+                var versionInfoTable = dalVersionInfo.Search().FirstOrDefault();
+                if (versionInfoTable == null)
                 {
-                    count = new VersionInfoTable();
-                    dalVersionInfo.Add(count);
+                    versionInfoTable = new VersionInfoTable();
+                    dalVersionInfo.Add(versionInfoTable);
                 }
 
-                count.VersionInfo = VersionInfo;
+                versionInfoTable.VersionInfo = versionInfo;
 
                 dalVersionInfo.Save();
             }
