@@ -38,7 +38,7 @@ namespace DataAccessLayer
         OneDriveServerDetailsTableDal dalOneDriveServerDetails;
 
         //Dropbox s
-        DropboxSensitiveDataTableDal dalDropboxtSensitiveData;
+        DropboxSensitiveDataTableDal dalDropboxSensitiveData;
         DropboxErrorDal dalDropboxError;
         DropboxServerDetailsTableDal dalDropboxServerDetails;
         ExAlertInfoTableDal dalExchangeAlertInfoTable;        
@@ -75,7 +75,7 @@ namespace DataAccessLayer
             dalRiskAnalysis = new RiskAnalysisTableDal(connectionString);
             dalProfileRef = new ProfileRefTableDal(connectionString);
 
-            dalDropboxtSensitiveData = new DropboxSensitiveDataTableDal(connectionString);
+            dalDropboxSensitiveData = new DropboxSensitiveDataTableDal(connectionString);
             dalDropboxError = new DropboxErrorDal(connectionString);
             dalDropboxServerDetails = new DropboxServerDetailsTableDal(connectionString);
         }
